@@ -47,8 +47,7 @@ namespace PriraTor.Connectors.Odbc.Client.Actions
         {
             try
             {
-                string file_path = FIELD_PLACEHOLDER.Replace(record_file_path, match =>
-                    record.TryGetValue(match.Groups[1].Value, out var value) ? Convert.ToString(value) : match.Value);
+                string file_path = FillFields(record_file_path, record, (field, value) => Convert.ToString(value));
 
                 context.LogDebugMessage(LogLevel.Trace, "Importing " + file_path);
                 File.Copy(file_path, Path.Combine(target_folder, Path.GetFileName(file_path)));
@@ -57,13 +56,9 @@ namespace PriraTor.Connectors.Odbc.Client.Actions
                 {
                     using (var command = new OdbcCommand { Connection = connection, CommandTimeout = command_timeout })
                     {
-                        command.CommandText = FIELD_PLACEHOLDER.Replace(record_update_statement, match =>
+                        command.CommandText = FillFields(record_update_statement, record, (field, value) =>
                         {
-                            if (!record.TryGetValue(match.Groups[1].Value, out var value))
-                            {
-                                return match.Value;
-                            }
-                            command.Parameters.AddWithValue(match.Groups[1].Value, value);
+                            command.Parameters.AddWithValue(field, value);
                             return "?";
                         });
                         command.ExecuteNonQuery();
@@ -78,6 +73,15 @@ namespace PriraTor.Connectors.Odbc.Client.Actions
                 context.LogUserErrorMessage("Importing record failed. Error = " + e.Message);
                 return new ImportRecordResult { Success = false };
             }
+        }
+
+        /// <summary>
+        /// Replaces each {Field} that names one of the record's fields, in order; others stay as written.
+        /// </summary>
+        static string FillFields(string text, Dictionary<string, object> record, Func<string, object, string> fill)
+        {
+            return FIELD_PLACEHOLDER.Replace(text, match =>
+                record.TryGetValue(match.Groups[1].Value, out var value) ? fill(match.Groups[1].Value, value) : match.Value);
         }
     }
 }
