@@ -91,13 +91,13 @@ namespace PriraTor.Connectors.Odbc.Client
 
         private void OnSettingBrowsing(object sender, SettingBrowsingEventArgs e)
         {
-            OdbcSourcesPresenter viewmodel = new OdbcSourcesPresenter(e.Context, e.CurrentSetting.Value);
-            viewmodel.AttachView(new OdbcSourcesView());
+            OdbcSourcesPresenter presenter = new OdbcSourcesPresenter(e.Context, e.CurrentSetting.Value);
+            presenter.AttachView(new OdbcSourcesView());
             // ShowDialog returns a nullable bool; anything but true, including a closed window,
             // counts as cancel and leaves the setting unchanged.
-            if (viewmodel.View.ShowDialog() == true)
+            if (presenter.View.ShowDialog() == true)
             {
-                e.NewValue = viewmodel.SelectedDataSourceName;
+                e.NewValue = presenter.SelectedDataSourceName;
             }
             else
             {

@@ -81,9 +81,9 @@ namespace PriraTor.Connectors.Odbc.Client.Actions
                 settings.RecordFilePath = e.ActionSettings[RECORD_FILE_PATH].Value;
                 settings.RecordUpdateStatement = e.ActionSettings[RECORD_UPDATE_STATEMENT].Value;
 
-                var viewmodel = new BulkImportEditorPresenter(e.Context, connection, settings);
+                var presenter = new BulkImportEditorPresenter(e.Context, connection, settings);
                 var view = new BulkImportEditorView();
-                viewmodel.AttachView(view);
+                presenter.AttachView(view);
 
                 e.Context.LogDebugMessage(LogLevel.Trace, "Showing BulkImportEditor window");
                 if (view.ShowDialog() == true)
